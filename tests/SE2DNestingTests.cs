@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using SE2DNestingInstaller;
+using Xunit;
+
+namespace SE2DNestingInstaller.Tests
+{
+    /// <summary>
+    /// Drives the real setup form under a display. The README's test command sets MONO_IOMAP=all so
+    /// that the form's backslash paths resolve, as in its start command.
+    /// </summary>
+    public class SE2DNestingTests : IDisposable
+    {
+        static readonly string strFormLog = Path.Combine(Path.GetTempPath(), "SE2DNestingSetup.log");
+        readonly string strTempDir = Path.Combine(Path.GetTempPath(), "SE2DNestingTests-" + Guid.NewGuid().ToString("N"));
+        readonly SE2DNesting form;
+
+        public SE2DNestingTests()
+        {
+            Directory.CreateDirectory(strTempDir);
+            Environment.SetEnvironmentVariable("ProgramFiles", Path.Combine(strTempDir, "ProgramFiles"));
+            form = new SE2DNesting();
+            form.Show();
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+            Directory.Delete(strTempDir, true);
+        }
+
+        Control Find(string name)
+        {
+            return form.Controls[name];
+        }
+
+        static string FormLogSince(long lStart)
+        {
+            using (var stream = new FileStream(strFormLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(lStart, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
+        static long FormLogLength()
+        {
+            return File.Exists(strFormLog) ? new FileInfo(strFormLog).Length : 0;
+        }
+
+        [Fact]
+        public void Load_ShowsEnglishTextsAndDefaultLocation()
+        {
+            Assert.Equal("Installing 2D Nesting", Find("label1").Text);
+            Assert.Equal("Install location:", Find("lblInstallLocation").Text);
+            Assert.Equal("&Browse", Find("btnBrowse").Text);
+            Assert.Equal("License file:", Find("lblLicenseFile").Text);
+            Assert.Equal("Bro&wse", Find("btnBrowseLicenseFile").Text);
+            Assert.Equal("&Install", Find("btnFinish").Text);
+            Assert.True(Find("btnFinish").Enabled);
+
+            string strLocation = Find("txtInstallLocation").Text;
+            Assert.StartsWith(Path.Combine(strTempDir, "ProgramFiles") + "\\", strLocation);
+            Assert.EndsWith("\\2D Nesting", strLocation);
+        }
+
+        [Fact]
+        public void InstallLocation_EnablesInstallOnlyWhenNotEmpty()
+        {
+            Find("txtInstallLocation").Text = "";
+            Assert.False(Find("btnFinish").Enabled);
+            Find("txtLicenseFile").Text = "license.lic";
+            Assert.False(Find("btnFinish").Enabled);
+            Find("txtInstallLocation").Text = "/opt/2D Nesting";
+            Assert.True(Find("btnFinish").Enabled);
+            Assert.Equal("&Install", Find("btnFinish").Text);
+        }
+    }
+}
