@@ -76,5 +76,41 @@ namespace SE2DNestingInstaller.Tests
             Assert.True(Find("btnFinish").Enabled);
             Assert.Equal("&Install", Find("btnFinish").Text);
         }
+
+        [Fact]
+        public void Install_RunsBundledSetupThenCloseEndsTheSetup()
+        {
+            string strAppDir = Path.Combine(strTempDir, "2D Nesting");
+            Find("txtInstallLocation").Text = strAppDir;
+            long lStart = FormLogLength();
+
+            ((Button)Find("btnFinish")).PerformClick();
+
+            Assert.True(Directory.Exists(strAppDir));
+            Assert.Contains(strAppDir, File.ReadAllText(Path.Combine(Path.GetTempPath(), "SE2DNestingInstall.log")));
+            Assert.False(Find("txtInstallLocation").Enabled);
+            Assert.False(Find("txtLicenseFile").Enabled);
+            Assert.False(Find("btnBrowse").Enabled);
+            Assert.False(Find("btnBrowseLicenseFile").Enabled);
+            Assert.True(Find("btnFinish").Enabled);
+            Assert.Equal(L10NStrings.GetStringForResourceID("STR_CLOSE"), Find("btnFinish").Text);
+
+            ((Button)Find("btnFinish")).PerformClick();
+
+            Assert.Contains("2D Nesting Installation complete", FormLogSince(lStart));
+        }
+
+        [Fact]
+        public void Install_WithoutMedia_IsLoggedAndEndsOnClose()
+        {
+            SE2DNestingConstants.SE_2D_NESTING_INSTALL_ROOT_FOLDER = strTempDir;
+            long lStart = FormLogLength();
+
+            ((Button)Find("btnFinish")).PerformClick();
+
+            Assert.Contains("2D Nesting Installation Media doesn't exist", FormLogSince(lStart));
+            Assert.True(Find("btnFinish").Enabled);
+            Assert.Equal(L10NStrings.GetStringForResourceID("STR_CLOSE"), Find("btnFinish").Text);
+        }
     }
 }
