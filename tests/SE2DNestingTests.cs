@@ -112,5 +112,16 @@ namespace SE2DNestingInstaller.Tests
             Assert.True(Find("btnFinish").Enabled);
             Assert.Equal(L10NStrings.GetStringForResourceID("STR_CLOSE"), Find("btnFinish").Text);
         }
+
+        [Fact]
+        public void FormLog_ClosedTwiceIsOpenedAgainByTheNextEntry()
+        {
+            long lStart = FormLogLength();
+            SE2DNestingLogger.CloseLog();
+            SE2DNestingLogger.CloseLog();
+            SE2DNestingLogger.WriteLogEntry("entry after close");
+
+            Assert.Contains("entry after close", FormLogSince(lStart));
+        }
     }
 }
