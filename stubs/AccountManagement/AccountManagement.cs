@@ -22,14 +22,6 @@ namespace System.DirectoryServices.AccountManagement
         public void Dispose()
         {
         }
-
-        // Each line of /etc/group is "name:password:gid:member1,member2".
-        internal static string[] FindGroupLine(string groupName)
-        {
-            return File.ReadAllLines("/etc/group")
-                .Select(line => line.Split(':'))
-                .FirstOrDefault(fields => fields.Length >= 4 && fields[0] == groupName);
-        }
     }
 
     public abstract class Principal
@@ -68,23 +60,28 @@ namespace System.DirectoryServices.AccountManagement
             MemberNames = memberNames;
         }
 
+        // Each line of /etc/group is "name:password:gid:member1,member2"; the result maps each
+        // group's name to its members.
+        static Dictionary<string, string[]> ReadGroups()
+        {
+            var groups = new Dictionary<string, string[]>();
+            foreach (string[] fields in File.ReadAllLines("/etc/group").Select(line => line.Split(':')).Where(fields => fields.Length >= 4))
+                groups[fields[0]] = fields[3].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            return groups;
+        }
+
         public static GroupPrincipal FindByIdentity(PrincipalContext context, string identityValue)
         {
-            string[] fields = PrincipalContext.FindGroupLine(identityValue);
-            if (fields == null)
-                return null;
-            return new GroupPrincipal(fields[0], fields[3].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+            string[] memberNames;
+            return ReadGroups().TryGetValue(identityValue, out memberNames) ? new GroupPrincipal(identityValue, memberNames) : null;
         }
 
         public IEnumerable<Principal> Members
         {
             get
             {
-                foreach (string member in MemberNames)
-                {
-                    GroupPrincipal group = FindByIdentity(null, member);
-                    yield return group != null ? (Principal)group : new UserPrincipal(member);
-                }
+                var groups = ReadGroups();
+                return MemberNames.Select(member => groups.ContainsKey(member) ? (Principal)new GroupPrincipal(member, groups[member]) : new UserPrincipal(member)).ToList();
             }
         }
     }
