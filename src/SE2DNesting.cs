@@ -17,6 +17,7 @@ namespace SE2DNestingInstaller
     {
         System.ComponentModel.IContainer components = null;
         static bool g_bInstallationInprogress = false;
+        static bool g_bInstallationFailed = false;
 
         #region Initialization
         public SE2DNesting()
@@ -152,6 +153,7 @@ namespace SE2DNestingInstaller
                 bk2DNestingInstall.ProgressChanged += new ProgressChangedEventHandler(bk2DNestingInstall_ProgressChanged);
                 bk2DNestingInstall.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bk2DNestingInstall_RunWorkerCompleted);
                 bk2DNestingInstall.WorkerReportsProgress = true;
+                g_bInstallationFailed = false;
                 bk2DNestingInstall.RunWorkerAsync(strInstallerExe + "|" + strArgs);
                 // While this flag is true, FormClosing cancels every close request.
                 g_bInstallationInprogress = true;
@@ -165,17 +167,34 @@ namespace SE2DNestingInstaller
                 }
                 //Set environment variable 
                 string strLicenseFile = txtLicenseFile.Text;
-                // The machine-wide variable is written only for an existing file. Writing it needs
-                // administrator rights, which is why Load warns users who are not administrators.
-                if(File.Exists(strLicenseFile))
+                // The machine-wide variable is written only for an existing file, after a setup that
+                // succeeded. Writing it needs administrator rights, which is why Load warns users who
+                // are not administrators; without them the failure is logged.
+                if(!g_bInstallationFailed && File.Exists(strLicenseFile))
                 {
-                    Environment.SetEnvironmentVariable(SE2DNestingConstants.SE_2D_NESTING_ENV_VARIABLE, strLicenseFile, EnvironmentVariableTarget.Machine);
+                    try
+                    {
+                        Environment.SetEnvironmentVariable(SE2DNestingConstants.SE_2D_NESTING_ENV_VARIABLE, strLicenseFile, EnvironmentVariableTarget.Machine);
+                    }
+                    catch (Exception e1)
+                    {
+                        SE2DNestingLogger.WriteLogEntry("Set environment variable exception:" + e1.ToString());
+                    }
                 }
                 
                 Cursor.Current = Cursors.Default;
                 g_bInstallationInprogress = false;
 
-                btnFinish.Text = L10NStrings.GetStringForResourceID("STR_CLOSE");
+                // A failed setup leaves the form as it was before Install, so the user can try again.
+                if (g_bInstallationFailed)
+                {
+                    txtInstallLocation.Enabled = true;
+                    txtLicenseFile.Enabled = true;
+                    btnBrowse.Enabled = true;
+                    btnBrowseLicenseFile.Enabled = true;
+                }
+                else
+                    btnFinish.Text = L10NStrings.GetStringForResourceID("STR_CLOSE");
                 btnFinish.Enabled = true;
             }
         }
@@ -214,7 +233,7 @@ namespace SE2DNestingInstaller
 
         /// <summary>
         /// Runs on the worker thread. It starts the setup, reports coarse progress by time, and
-        /// returns only after the process exits.
+        /// returns only after the process exits, with its exit code as the result.
         /// </summary>
         private void bk2DNestingInstall_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -263,12 +282,20 @@ namespace SE2DNestingInstaller
                 }
             }
             Thread.Sleep(1000);
+            e.Result = p.ExitCode;
             p.Close();
             Thread.Sleep(500);
         }
 
         private void bk2DNestingInstall_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // The setup failed when it could not start (no media, elevation declined) or ended with
+            // a nonzero exit code.
+            if (e.Error != null || (int)e.Result != 0)
+            {
+                SE2DNestingLogger.WriteLogEntry("2D Nesting Installation failed:" + (e.Error != null ? e.Error.ToString() : "exit code " + e.Result));
+                g_bInstallationFailed = true;
+            }
         }
 
         private void bk2DNestingInstall_ProgressChanged(object sender, ProgressChangedEventArgs e)

@@ -100,16 +100,19 @@ namespace SE2DNestingInstaller.Tests
         }
 
         [Fact]
-        public void Install_WithoutMedia_IsLoggedAndEndsOnClose()
+        public void Install_WithoutMedia_IsLoggedAsFailedAndLeavesInstall()
         {
             SE2DNestingConstants.SE_2D_NESTING_INSTALL_ROOT_FOLDER = strTempDir;
             long lStart = FormLogLength();
 
             ((Button)Find("btnFinish")).PerformClick();
 
-            Assert.Contains("2D Nesting Installation Media doesn't exist", FormLogSince(lStart));
+            string strLog = FormLogSince(lStart);
+            Assert.Contains("2D Nesting Installation Media doesn't exist", strLog);
+            Assert.Contains("2D Nesting Installation failed", strLog);
             Assert.True(Find("btnFinish").Enabled);
-            Assert.Equal(L10NStrings.GetStringForResourceID("STR_CLOSE"), Find("btnFinish").Text);
+            Assert.Equal("&Install", Find("btnFinish").Text);
+            Assert.True(Find("txtInstallLocation").Enabled);
         }
 
         [Fact]
