@@ -78,12 +78,12 @@ namespace SE2DNestingInstaller
                     using (var context = new PrincipalContext(ContextType.Machine, null))
                     {
                         var currentUser = UserPrincipal.Current;
-                        var groups = GroupPrincipal.FindByIdentity(context, "Administrators").Members;
-                        foreach (var principal2 in groups)
+                        var members = GroupPrincipal.FindByIdentity(context, "Administrators").Members;
+                        foreach (var member in members)
                         {
-                            if (principal2.GetType() == typeof(GroupPrincipal))
+                            if (member.GetType() == typeof(GroupPrincipal))
                             {
-                                GroupPrincipal group = (GroupPrincipal)principal2;
+                                GroupPrincipal group = (GroupPrincipal)member;
                                 if (currentUser.IsMemberOf(group))
                                 {
                                     isAdmin = true;
