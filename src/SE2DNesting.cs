@@ -263,22 +263,22 @@ namespace SE2DNestingInstaller
             p.StartInfo = pInfo;
             p.Start();
             dtStart = p.StartTime;
-            uint uiOldTicks = 0;
-            uint uiCurTicks = 0;
+            uint uiOldSeconds = 0;
+            uint uiCurSeconds = 0;
             while (p.HasExited == false)
             {
-                uiCurTicks = Convert.ToUInt32(DateTime.Now.Subtract(dtStart).TotalSeconds);
+                uiCurSeconds = Convert.ToUInt32(DateTime.Now.Subtract(dtStart).TotalSeconds);
                 // Report one step each time the whole seconds elapsed since process start reach a
-                // new multiple of 4. uiOldTicks stops repeats while the loop spins within the same
+                // new multiple of 4. uiOldSeconds stops repeats while the loop spins within the same
                 // second. At 4 s the step is 1 and at 8 s it is 2, capped at 100, which is reached
                 // after about 400 s.
-                if (uiCurTicks > 0 && uiOldTicks != uiCurTicks && uiCurTicks % 4 == 0)
+                if (uiCurSeconds > 0 && uiOldSeconds != uiCurSeconds && uiCurSeconds % 4 == 0)
                 {
                     if (i < 100)
                     {
                         worker.ReportProgress(i = i + 1);
                     }
-                    uiOldTicks = uiCurTicks;
+                    uiOldSeconds = uiCurSeconds;
                 }
             }
             Thread.Sleep(1000);
