@@ -35,7 +35,7 @@ namespace SE2DNestingInstaller
             if (!strProgFiles.EndsWith("\\"))
                 strProgFiles += "\\";
             SE2DNestingConstants.SE_2D_NESTING_DEFAULT_INSTALL_LOCATION = strProgFiles + "Siemens\\" + SE2DNestingConstants.SE_2D_NESTING_INSTALL_FOLDER;
-            label1.Text = L10NStrings.GetStringForResourceID("STR_INSTALLING_2D_NESTING");
+            lblTitle.Text = L10NStrings.GetStringForResourceID("STR_INSTALLING_2D_NESTING");
             lblInstallLocation.Text = L10NStrings.GetStringForResourceID("STR_INSTALL_LOCATION");
             txtInstallLocation.Text = SE2DNestingConstants.SE_2D_NESTING_DEFAULT_INSTALL_LOCATION;
             // Place the caret at the end so the tail of a long path stays visible.
@@ -354,9 +354,9 @@ namespace SE2DNestingInstaller
         private void InitializeComponent()
         {
             ComponentResourceManager resources = new ComponentResourceManager(typeof(SE2DNesting));
-            label1 = new Label();
+            lblTitle = new Label();
             btnFinish = new Button();
-            label3 = new Label();
+            lblSeparator = new Label();
             lblInstallLocation = new Label();
             txtInstallLocation = new TextBox();
             btnBrowse = new Button();
@@ -367,17 +367,17 @@ namespace SE2DNestingInstaller
             dlgLicenseFile = new OpenFileDialog();
             SuspendLayout();
             // 
-            // label1
+            // lblTitle
             // 
-            label1.AutoSize = true;
-            label1.BackColor = System.Drawing.Color.Transparent;
-            label1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            label1.ForeColor = System.Drawing.SystemColors.ActiveCaptionText;
-            label1.Location = new System.Drawing.Point(64, 41);
-            label1.Name = "label1";
-            label1.Size = new System.Drawing.Size(93, 17);
-            label1.TabIndex = 0;
-            label1.Text = "Installing ...";
+            lblTitle.AutoSize = true;
+            lblTitle.BackColor = System.Drawing.Color.Transparent;
+            lblTitle.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            lblTitle.ForeColor = System.Drawing.SystemColors.ActiveCaptionText;
+            lblTitle.Location = new System.Drawing.Point(64, 41);
+            lblTitle.Name = "lblTitle";
+            lblTitle.Size = new System.Drawing.Size(93, 17);
+            lblTitle.TabIndex = 0;
+            lblTitle.Text = "Installing ...";
             // 
             // btnFinish
             // 
@@ -391,14 +391,14 @@ namespace SE2DNestingInstaller
             btnFinish.UseVisualStyleBackColor = true;
             btnFinish.Click += new EventHandler(btnFinish_Click);
             // 
-            // label3
+            // lblSeparator
             // 
-            label3.BackColor = System.Drawing.SystemColors.Window;
-            label3.BorderStyle = BorderStyle.Fixed3D;
-            label3.Location = new System.Drawing.Point(64, 103);
-            label3.Name = "label3";
-            label3.Size = new System.Drawing.Size(565, 2);
-            label3.TabIndex = 0;
+            lblSeparator.BackColor = System.Drawing.SystemColors.Window;
+            lblSeparator.BorderStyle = BorderStyle.Fixed3D;
+            lblSeparator.Location = new System.Drawing.Point(64, 103);
+            lblSeparator.Name = "lblSeparator";
+            lblSeparator.Size = new System.Drawing.Size(565, 2);
+            lblSeparator.TabIndex = 0;
             // 
             // lblInstallLocation
             // 
@@ -474,8 +474,8 @@ namespace SE2DNestingInstaller
             Controls.Add(txtInstallLocation);
             Controls.Add(lblInstallLocation);
             Controls.Add(btnFinish);
-            Controls.Add(label3);
-            Controls.Add(label1);
+            Controls.Add(lblSeparator);
+            Controls.Add(lblTitle);
             FormBorderStyle = FormBorderStyle.FixedSingle;
             Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             Margin = new Padding(3, 2, 3, 2);
@@ -488,9 +488,9 @@ namespace SE2DNestingInstaller
             PerformLayout();
         }
         #endregion
-        private Label label1;
+        private Label lblTitle;
         private Button btnFinish;
-        private Label label3;
+        private Label lblSeparator;
         private Label lblInstallLocation;
         private TextBox txtInstallLocation;
         private Button btnBrowse;

@@ -51,7 +51,7 @@ namespace SE2DNestingInstaller.Tests
         [Fact]
         public void Load_ShowsEnglishTextsAndDefaultLocation()
         {
-            Assert.Equal("Installing 2D Nesting", Find("label1").Text);
+            Assert.Equal("Installing 2D Nesting", Find("lblTitle").Text);
             Assert.Equal("Install location:", Find("lblInstallLocation").Text);
             Assert.Equal("&Browse", Find("btnBrowse").Text);
             Assert.Equal("License file:", Find("lblLicenseFile").Text);
